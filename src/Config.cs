@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Eco.EM.Framework.Groups;
-using Eco.EM.Framework.Logging;
 using System.IO;
 
 namespace Eco.Welbeto.PlayerManager
@@ -78,5 +77,15 @@ namespace Eco.Welbeto.PlayerManager
 		/// Use 'Admin' role ID for Eco game admins. Use blank for everyone.
 		/// </summary>
 		public HashSet<string> ShowTooltipInfoToGroups { get; set; } = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase) { "Admin" };
+
+		/// <summary>
+		/// Address of the IP geolocation service that the detailed ip command asks.
+		/// </summary>
+		public string GeoInfoServiceAddress { get; set; } = "http://api.ipinfodb.com";
+
+		/// <summary>
+		/// API key for the IP geolocation service.
+		/// </summary>
+		public string GeoInfoApiKey { get; set; } = "YOUR_IPINFODB_API_KEY";
 	}
 }

@@ -7,7 +7,7 @@ namespace Eco.Welbeto.PlayerManager
 	/// <summary>
 	/// Lists of error messages for new local commands injected into chat.
 	/// </summary>
-	public class Errors
+	public class Errors : Welbeto.Errors
 	{
 		/// <summary>
 		/// Each method below builds a localized message and sends it to the user in the context of

@@ -3,7 +3,6 @@ namespace Eco.Welbeto.PlayerManager
 	using Eco.Core.Plugins;
 	using Eco.Core.Plugins.Interfaces;
 	using Eco.EM.Framework.FileManager;
-	using Eco.EM.Framework.Logging;
 	using System;
 	using System.IO;
 

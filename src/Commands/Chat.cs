@@ -3,7 +3,6 @@ namespace Eco.Welbeto.PlayerManager.Commands
     #region Using Statements
     using Eco.Gameplay.Players;
     using Eco.Gameplay.Systems.Chat;
-    using Eco.Gameplay.Systems.Messaging.Chat.Channels;
     using Eco.Welbeto.Helpers;
     using Eco.Welbeto.PlayerManager.Helpers;
     using Eco.Shared.Services;
@@ -12,6 +11,7 @@ namespace Eco.Welbeto.PlayerManager.Commands
     using static Eco.Welbeto.Helpers.Player;
     using static Eco.Welbeto.Helpers.Textual;
     using static Eco.Welbeto.PlayerManager.Helpers.Display;
+    using Display = Eco.Welbeto.PlayerManager.Helpers.Display;
     #endregion
 
     /// <summary>

@@ -16,6 +16,8 @@ namespace Eco.Welbeto.PlayerManager.Commands
     using System.Text;
     using System.Threading.Tasks;
     using ServerActivity = Eco.Welbeto.Helpers.Chat;
+    using IPLocation = Eco.Welbeto.PlayerManager.Entities.IPLocation;
+    using static Eco.Welbeto.Helpers.Chat;
     using static Eco.Welbeto.Helpers.Player;
     using static Eco.Welbeto.Helpers.Textual;
     using static Eco.Welbeto.PlayerManager.Helpers.Display; 
@@ -118,7 +120,7 @@ namespace Eco.Welbeto.PlayerManager.Commands
         [ChatSubCommandAttribute("ManagePlayer", "Checks for players logged in from the same IP Address", "ip-same", ChatAuthorizationLevel.Admin)]
         public static void SameIp(User user)
         {
-            List<Entities.IpUser> usersIps = new();
+            List<IpUser> usersIps = new();
 
             UserManager.OnlineUsers.ForEach(u =>
             {
@@ -335,10 +337,10 @@ namespace Eco.Welbeto.PlayerManager.Commands
         /// </summary>
         private static IPLocation RetrieveGeoInfo(string ipAddress)
         {
-            string API = "YOUR_IPINFODB_API_KEY";
+            string API = PlayerManagerDirector.Config.GeoInfoApiKey;
             // The address goes into the query string unencoded. The response is requested as JSON
             // to match the deserializer.
-            string uriString = string.Format("http://api.ipinfodb.com/v3/ip-city/?key={0}&ip={1}&format=json", API, ipAddress);
+            string uriString = string.Format("{0}/v3/ip-city/?key={1}&ip={2}&format=json", PlayerManagerDirector.Config.GeoInfoServiceAddress, API, ipAddress);
 
             try
             {

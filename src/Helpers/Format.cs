@@ -8,31 +8,15 @@ using System.Text;
 using System.Threading;
 using Eco.Core.Utils;
 using Eco.EM.Framework.Groups;
-using Eco.Gameplay.Aliases;
 using Eco.Gameplay.GameActions;
 using Eco.Gameplay.Items;
-using Eco.Gameplay.Objects;
 using Eco.Gameplay.Players;
-using Eco.Gameplay.Property;
 using Eco.Gameplay.Skills;
-using Eco.Gameplay.Stats;
-using Eco.Gameplay.Utils;
-using Eco.Gameplay.Utils.Extensions;
 using Eco.Gameplay.Systems.Chat;
 using Eco.Gameplay.Systems.TextLinks;
-using Eco.Gameplay.Systems.Tooltips;
-using Eco.Gameplay.Users;
-using Eco.Welbeto.PlayerManager.Recipes;
-using Eco.Welbeto.PlayerManager.Shared.RemoteEntities.UserCollection;
-using Eco.Services;
-using Eco.Shared.Logging;
-using Eco.Shared.Math;
 using Eco.Shared.Networking;
-using Eco.Shared.Serialization;
 using Eco.Shared.Services;
 using Eco.Shared.Utils;
-using Gameplay.SkillTalents.Farmer;
-using Eco.Welbeto.Managers;
 using Eco.Welbeto.Helpers;
 using Eco.Welbeto.PlayerManager;
 using Eco.Welbeto.Entities;
@@ -54,9 +38,7 @@ namespace Eco.Welbeto.PlayerManager.Helpers
 
         /// <summary>
         /// After every maxPerLine separators, the character after the separator is replaced by
-        /// "&lt;br&gt;". Example: maxPerLine 2 on "a, b, c" gives "a, b,&lt;br&gt;c". The loop
-        /// bound c is taken once, so inserted text shifts later characters past the end and the
-        /// tail is not scanned.
+        /// "&lt;br&gt;". Example: maxPerLine 2 on "a, b, c" gives "a, b,&lt;br&gt;c".
         /// </summary>
         public static string FormatMaxPerLine(int maxPerLine, char separator, string targetText)
 		{
@@ -68,7 +50,7 @@ namespace Eco.Welbeto.PlayerManager.Helpers
 			int countBreak = 0;
 
 			// Iterate over each character in the text
-			for (int i = 0, c = textBuilder.Length; i < c; ++i)
+			for (int i = 0; i < textBuilder.Length; ++i)
 			{
 				// Increase counter if the current character is a separator
 				if (textBuilder[i] == separator) countBreak += 1;
