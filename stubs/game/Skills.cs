@@ -58,17 +58,13 @@ namespace Eco.Gameplay.Skills
 		}
 
 		/// <summary>
-		/// The player learns the skill: one at level 0 goes to level 1, paid with a star when spendStar is set.
+		/// The player learns the skill: one at level 0 goes to level 1.
 		/// </summary>
 		public void Learn(Player player, bool force, bool spendStar, bool notify)
 		{
 			if (Level == 0)
 			{
 				Level = 1;
-			}
-			if (spendStar)
-			{
-				player.User.UserXP.StarsAvailable--;
 			}
 		}
 

@@ -57,8 +57,9 @@ namespace GeoIp
 		public static Dictionary<string, string> Lookup(string key, string ip, List<string[]> table)
 		{
 			var answer = new Dictionary<string, string> { ["statusCode"] = "OK", ["statusMessage"] = string.Empty, ["ipAddress"] = ip ?? string.Empty };
-			string error = string.IsNullOrEmpty(key) ? "Invalid API key." : !IPAddress.TryParse(ip, out IPAddress address) ? "Invalid IP address." : null;
-			string[] row = error == null ? table.FirstOrDefault(r => InRange(IPAddress.Parse(ip), r[0])) : null;
+			bool parsed = IPAddress.TryParse(ip, out IPAddress address);
+			string error = string.IsNullOrEmpty(key) ? "Invalid API key." : !parsed ? "Invalid IP address." : null;
+			string[] row = error == null ? table.FirstOrDefault(r => InRange(address, r[0])) : null;
 			if (error != null)
 			{
 				answer["statusCode"] = "ERROR";
