@@ -60,7 +60,8 @@ namespace PlayerManager.Tests
 				Assert.Contains("203.0.113.5", admin.Received[^1]);
 			}
 			await Commands.Info.Ip(admin, bob);
-			Assert.Contains("Geolocation data unavailable", admin.Received.Last());
+			Assert.Contains("Geolocation data unavailable", admin.Received[^2]);
+			Assert.Contains("203.0.113.5", admin.Received[^1]);
 		}
 
 		[Fact]

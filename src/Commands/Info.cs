@@ -86,8 +86,9 @@ namespace Eco.Welbeto.PlayerManager.Commands
                             else
                             {
                                 // This path is reached when the request or deserialization failed.
-                                // Despite the wording, msg is not sent here.
+                                // The basic IP message is still delivered.
                                 Errors.Error(user, cmd, "Geolocation data unavailable at this time. Only basic information delivered.");
+                                SendPlayerConf(user, msg);
                             }
 
                         }
