@@ -27,15 +27,9 @@ namespace Eco.Gameplay.Systems.Chat
 		public ChatCommandAttribute(string name, string description, ChatAuthorizationLevel level)
 		{
 			Name = name;
-			Description = description;
-			Level = level;
 		}
 
 		public string Name { get; }
-
-		public string Description { get; }
-
-		public ChatAuthorizationLevel Level { get; }
 	}
 
 	/// <summary>
@@ -47,14 +41,11 @@ namespace Eco.Gameplay.Systems.Chat
 		public ChatSubCommandAttribute(string parent, string description, string name, ChatAuthorizationLevel level)
 		{
 			Parent = parent;
-			Description = description;
 			Name = name;
 			Level = level;
 		}
 
 		public string Parent { get; }
-
-		public string Description { get; }
 
 		public string Name { get; }
 

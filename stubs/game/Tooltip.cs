@@ -5,17 +5,14 @@ namespace Eco.Gameplay.Systems.Tooltip
 	using Eco.Gameplay.Players;
 
 	/// <summary>
-	/// A tooltip section; the number orders it among the others.
+	/// A tooltip section; the number orders it among the others, which the stand-in's host doesn't do.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Method)]
 	public class TooltipAttribute : Attribute
 	{
 		public TooltipAttribute(int priority)
 		{
-			Priority = priority;
 		}
-
-		public int Priority { get; }
 	}
 
 	/// <summary>
