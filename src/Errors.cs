@@ -76,7 +76,7 @@ namespace Eco.Welbeto.PlayerManager
 			string msg = "There was an error retrieving detailed IP Address info.";
 			// Array pieces are joined in order, so each label must stay directly before its value.
 			string msgDetails = Welbeto.Helpers.Textual.LocalizeFromArray(
-				new string[] { "Status", ": ", msgStatus, "Error message", ": <i><color=yellow>", msgBody, "</color><i>" });
+				new string[] { "Status", ": ", msgStatus, "Error message", ": <i><color=yellow>", msgBody, "</color></i>" });
 			Welbeto.Errors.Error(user, cmd, null, null, msg, msgDetails);
 		}
 

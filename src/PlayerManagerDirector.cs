@@ -47,7 +47,7 @@ namespace Eco.Welbeto.PlayerManager
 		}
 
 		/// <summary>
-		/// Returns null when reading fails, after logging the error to the console.
+		/// Returns the default settings when reading fails, after logging the error to the console.
 		/// </summary>
 		public static Config LoadConfig()
 		{
@@ -58,7 +58,7 @@ namespace Eco.Welbeto.PlayerManager
 			catch (Exception exc)
 			{
 				Welbeto.Errors.ErrorConsoleLoadingData(Config.configFullName, exc);
-				return null;
+				return new Config();
 			}
 		}
 

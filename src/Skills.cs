@@ -802,16 +802,15 @@ namespace Eco.Welbeto.PlayerManager
                     // An unresolved skill type ends the command with no message.
                     if (targetSkillType == null) return;
                     
-                    // Level 0 is refused here, and the admin is pointed to job-reset instead.
-                    if (level == 0)
+                    // Level 0 or below is refused here, and the admin is pointed to job-reset instead.
+                    if (level <= 0)
                     {
                         string str = Textual.LocalizeFormat("Selected level 0. To reset skill, please use command: {0}", "job-reset");
                         Welbeto.Errors.Error(user, cmd, str);
                         return;
                     }
 
-                    // Levels are clamped to 0..7. For example, 9 becomes 7 and a negative value
-                    // becomes 0.
+                    // Levels are clamped to 0..7. For example, 9 becomes 7.
                     if (level > 7) level = 7;
                     if (level < 0) level = 0;
 

@@ -24,6 +24,10 @@ namespace PlayerManager.Tests
 			_ = new PlayerManagerDirector();
 			Assert.False(PlayerManagerDirector.Config.ShowIPinTooltip);
 			Assert.Equal("{ \"ShowIPinTooltip\": false }", File.ReadAllText(Config.configFullNamePath));
+			File.WriteAllText(Config.configFullNamePath, "{ not json");
+			_ = new PlayerManagerDirector();
+			Assert.True(PlayerManagerDirector.Config.ShowIPinTooltip);
+			Assert.Equal("{ not json", File.ReadAllText(Config.configFullNamePath));
 		}
 
 		[Fact]

@@ -71,6 +71,11 @@ namespace PlayerManager.Tests
 			bob.Skillset.LearnSkill(typeof(CarpentrySkill));
 			Skills.JobReset(admin, bob, "Carpentry", false);
 			Assert.Equal(2, bob.UserXP.StarsAvailable);
+
+			bob.Skillset.Skills.RemoveAll(s => s.Type == typeof(CarpenterSkill));
+			Skills.JobSet(admin, bob, "Logging", 1);
+			Skills.JobReset(admin, bob, "Logging", false);
+			Assert.Contains("has abandoned your skill", bob.Received.Last());
 		}
 
 		[Fact]

@@ -244,7 +244,7 @@ namespace Eco.Welbeto.PlayerManager.Helpers
 			}
 			else
 			{
-				result = (targetUser.Skillset.Skills.FirstOrDefault(s => s.Type.Equals(targetSkill.Type)).Level > 0);
+				result = (targetUser.Skillset.Skills.FirstOrDefault(s => s.Type.Equals(targetSkill.Type))?.Level > 0);
 			}
 			return result;
 
@@ -329,7 +329,7 @@ namespace Eco.Welbeto.PlayerManager.Helpers
         /// </summary>
         public static void UpdateProfession(User targetUser, SkillTree rootSkillTree)
         {
-			if ((targetUser.Skillset.GetSkill(rootSkillTree) != null && targetUser.Skillset.GetSkill(targetUser.Skillset.GetSkill(rootSkillTree).Type).SkillTree.PlayerCountAtEachLevel == null) || (targetUser.Skillset.GetSkill(targetUser.Skillset.GetSkill(rootSkillTree).Type).SkillTree.PlayerCountAtEachLevel != null && targetUser.Skillset.GetSkill(targetUser.Skillset.GetSkill(rootSkillTree).Type).SkillTree.PlayerCountAtEachLevel.Count <= 0))
+			if (targetUser.Skillset.GetSkill(rootSkillTree) != null && (targetUser.Skillset.GetSkill(targetUser.Skillset.GetSkill(rootSkillTree).Type).SkillTree.PlayerCountAtEachLevel == null || (targetUser.Skillset.GetSkill(targetUser.Skillset.GetSkill(rootSkillTree).Type).SkillTree.PlayerCountAtEachLevel != null && targetUser.Skillset.GetSkill(targetUser.Skillset.GetSkill(rootSkillTree).Type).SkillTree.PlayerCountAtEachLevel.Count <= 0)))
 			{
 				targetUser.Skillset.GetSkill(rootSkillTree).ForceSetLevel(0);
 				UpdateTargetSkillViews(targetUser, targetUser.Skillset.GetSkill(rootSkillTree).Type);
