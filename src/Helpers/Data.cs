@@ -110,8 +110,7 @@ namespace Eco.Welbeto.PlayerManager.Helpers
 		/// </summary>
 		public static Type? GetUserTalent(User targetUser, string talentName)
 		{
-			var userTalent = targetUser.Talentset.Talents.ToList().FirstOrDefault(t => t.Name.Contains(talentName, StringComparison.OrdinalIgnoreCase)) ?? null;
-			return userTalent;
+			return targetUser.Talentset.Talents.FirstOrDefault(t => t.Name.Contains(talentName, StringComparison.OrdinalIgnoreCase));
 		}
 
 		public static string SanitizeSkillTalent(string name) { return name.Trim(); }
@@ -219,9 +218,9 @@ namespace Eco.Welbeto.PlayerManager.Helpers
 		/// </summary>
 		public static bool IsMultipleNotLiteralSkill(string skill)
 		{
-			bool multipleBySkyWords = IsMultipleSkill(skill);
+			bool multiple = IsMultipleSkill(skill);
 			bool literal = IsLiteralSkill(skill);
-			if (multipleBySkyWords && !literal) { return true; }
+			if (multiple && !literal) { return true; }
 			return false;
         }
 
@@ -235,23 +234,17 @@ namespace Eco.Welbeto.PlayerManager.Helpers
 		/// </summary>
 		public static bool KnowsSkill(Skill targetSkill, Type targetSkillType, User targetUser)
 		{
-			bool result;
-			bool flag = SkillTree.SkillTreeFromSkill(targetSkillType).RequiresScroll;
-			if (flag)
+			bool requiresScroll = SkillTree.SkillTreeFromSkill(targetSkillType).RequiresScroll;
+			if (requiresScroll)
 			{
-				result = (targetUser.Skillset[targetSkillType] != null);
-
+				return targetUser.Skillset[targetSkillType] != null;
 			}
-			else
-			{
-				result = (targetUser.Skillset.Skills.FirstOrDefault(s => s.Type.Equals(targetSkill.Type))?.Level > 0);
-			}
-			return result;
+			return targetUser.Skillset.Skills.FirstOrDefault(s => s.Type.Equals(targetSkill.Type))?.Level > 0;
 
 		}
 
 
-		public static Skill? GetSkillInSkillSet(Type skill, Skillset skillset) { return skillset.Skills.FirstOrDefault(a => a.Type == skill) ?? null; }
+		public static Skill? GetSkillInSkillSet(Type skill, Skillset skillset) { return skillset.Skills.FirstOrDefault(a => a.Type == skill); }
 
 		/// <summary>
 		/// amount may be negative; the result is written without a lower bound, so 2 + (-3) stores
@@ -281,7 +274,7 @@ namespace Eco.Welbeto.PlayerManager.Helpers
 
 		public static int GetCurrentSkillLevel(Skill targetSkill) { return targetSkill.Level; }
 
-		public static Skill? GetSkillFromType(Type skillAsType) { return SkillTree.SkillTreeFromSkill(skillAsType).StaticSkill ?? null; }
+		public static Skill? GetSkillFromType(Type skillAsType) { return SkillTree.SkillTreeFromSkill(skillAsType).StaticSkill; }
 
 		/// <summary>
 		/// Puts the skill named "SelfImprovementSkill" back to level 1 with zero experience; does
@@ -411,8 +404,6 @@ namespace Eco.Welbeto.PlayerManager.Helpers
 		/// </summary>
 		public static bool IsMemberAnyEMGroup(User targetUser, HashSet<string> groupNames) {
 
-			bool steamIdExists = HasValidId(targetUser, Config.UserIdType.Steam);
-			bool slgIdExists = HasValidId(targetUser, Config.UserIdType.SlgId);
 			var groups = GroupsManager.Data.Groups.ToHashSet();
 			return groupNames.Any(g => groups.Any(gr => gr.GroupName.Equals(g, StringComparison.OrdinalIgnoreCase) && IsMemberEMGroup(targetUser, g)));
 			
