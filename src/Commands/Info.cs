@@ -15,7 +15,6 @@ namespace Eco.Welbeto.PlayerManager.Commands
     using System.Net;
     using System.Text;
     using System.Threading.Tasks;
-    using ServerActivity = Eco.Welbeto.Helpers.Chat;
     using IPLocation = Eco.Welbeto.PlayerManager.Entities.IPLocation;
     using static Eco.Welbeto.Helpers.Chat;
     using static Eco.Welbeto.Helpers.Player;
@@ -141,7 +140,6 @@ namespace Eco.Welbeto.PlayerManager.Commands
                 // For example, users A and B on one address and C on another give [A, B].
                 var ipUsers = usersIps.GroupBy(l => l.IPAddress)
                      .Where(g => g.Count() > 1)
-                     .Select(group => group)
                      .SelectMany(grps => grps).ToList();
 
 
@@ -304,7 +302,7 @@ namespace Eco.Welbeto.PlayerManager.Commands
                 // The entry is removed by its stored spelling, because Remove compares exactly and
                 // the typed name may differ in case.
                 string storedName = PlayerManagerDirector.Config.ShowTooltipInfoToGroups.FirstOrDefault(x => x.Equals(groupName, StringComparison.OrdinalIgnoreCase)) ?? groupName;
-                _ = PlayerManagerDirector.Config.ShowTooltipInfoToGroups.Remove(storedName);
+                PlayerManagerDirector.Config.ShowTooltipInfoToGroups.Remove(storedName);
                 PlayerManagerDirector.SaveConfig();
                 string confMessage = LocalizeFormat("{0} removed from allowed tootip info groups.", "<color=yellow>" + groupName + "</color>");
 
@@ -338,10 +336,10 @@ namespace Eco.Welbeto.PlayerManager.Commands
         /// </summary>
         private static IPLocation RetrieveGeoInfo(string ipAddress)
         {
-            string API = PlayerManagerDirector.Config.GeoInfoApiKey;
+            string apiKey = PlayerManagerDirector.Config.GeoInfoApiKey;
             // The address goes into the query string unencoded. The response is requested as JSON
             // to match the deserializer.
-            string uriString = string.Format("{0}/v3/ip-city/?key={1}&ip={2}&format=json", PlayerManagerDirector.Config.GeoInfoServiceAddress, API, ipAddress);
+            string uriString = string.Format("{0}/v3/ip-city/?key={1}&ip={2}&format=json", PlayerManagerDirector.Config.GeoInfoServiceAddress, apiKey, ipAddress);
 
             try
             {
