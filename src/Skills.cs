@@ -370,10 +370,10 @@ namespace Eco.Welbeto.PlayerManager
                         sb.AppendLine(para3);
                         sb.AppendLine(para4);
                         sb.AppendLine(para5);
-                        string eocmarkup = sb.ToString();
+                        string markup = sb.ToString();
                         // The admin must acknowledge the disconnect warning before anything is
                         // changed.
-                        await user.Player.OkBoxAwaitable(Welbeto.Helpers.Textual.Localize(eocmarkup));
+                        await user.Player.OkBoxAwaitable(Welbeto.Helpers.Textual.Localize(markup));
 
                         // Clear specs tree
                         targetUser.Inventory.Clear();
@@ -654,8 +654,8 @@ namespace Eco.Welbeto.PlayerManager
                                         sb.AppendLine(Textual.LocalizeFormat("Skill {0} requires a scroll to learn and will be reset to the {1}unlearnt{2} state.", targetSkill.UILink(), "<color=green>", "</color>"));
                                         sb.AppendLine(Textual.LocalizeFormat("To update skill panel view, {0}target player's relog{1} is needed.", "<b>", "</b>"));
                                         sb.AppendLine(Textual.LocalizeFormat("{0} will be disconnected briefly.", targetUser.UILink()));
-                                        string eocmarkup = sb.ToString();
-                                        await user.Player.OkBoxAwaitable(Welbeto.Helpers.Textual.Localize(eocmarkup));
+                                        string markup = sb.ToString();
+                                        await user.Player.OkBoxAwaitable(Welbeto.Helpers.Textual.Localize(markup));
                                     }
 
                                     if (skillTree != null && skillTree.RequiresScroll)

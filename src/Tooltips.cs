@@ -24,10 +24,9 @@ namespace Eco.Welbeto.PlayerManager
 			{
 				if (PlayerManagerDirector.Config.ShowIPinTooltip)
 				{
-					string s = Textual.LocalizeStr("Unknown.");
 					// Online users show their extracted IP, or "Unknown" when none is found;
 					// offline users show "Offline".
-					s = user.IsOnline() ? "<color=yellow>" + (user.ExtractIp() ?? Textual.LocalizeStr("Unknown")) + "</color>" : "<color=#008080>" + Textual.LocalizeStr("Offline") + "</color>";
+					string s = user.IsOnline() ? "<color=yellow>" + (user.ExtractIp() ?? Textual.LocalizeStr("Unknown")) + "</color>" : "<color=#008080>" + Textual.LocalizeStr("Offline") + "</color>";
 					// Checked last so it overrides the online and offline text for this account
 					// name, matched without regard to case.
 					if (user.Name.Equals("DiscordLink", StringComparison.OrdinalIgnoreCase))

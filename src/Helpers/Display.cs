@@ -34,7 +34,7 @@ namespace Eco.Welbeto.PlayerManager.Helpers
         {
             if (!Config.chatTagTypes.Any(x => x.Equals(tagType, StringComparison.OrdinalIgnoreCase)))
             {
-                string example = Textual.LocalizeFormat("For tag types use either: {0}", (string)("<color=" + "yellow" + ">" + string.Join(", ", Config.chatTagTypes) + "</color>"));
+                string example = Textual.LocalizeFormat("For tag types use either: {0}", "<color=" + "yellow" + ">" + string.Join(", ", Config.chatTagTypes) + "</color>");
                 Errors.Error(user, cmd, err: example);
                 return true;
             }
@@ -57,7 +57,7 @@ namespace Eco.Welbeto.PlayerManager.Helpers
             {
                 string param = "showAsPopUp";
                 string param2 = "showAsOKBox";
-                string example = Textual.LocalizeFormat("Use only one, either: {0}", (string)("<color=" + "yellow" + ">" + param + "</color>" + " or " + "<color=" + "yellow" + ">" + param2 + "</color>" + "."));
+                string example = Textual.LocalizeFormat("Use only one, either: {0}", "<color=" + "yellow" + ">" + param + "</color>" + " or " + "<color=" + "yellow" + ">" + param2 + "</color>" + ".");
                 Errors.Error(user, cmd, err: example);
                 return true;
             }
