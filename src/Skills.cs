@@ -477,7 +477,7 @@ namespace Eco.Welbeto.PlayerManager
             catch (Exception e)
             {
                 string logStr = Textual.LocalizeFormat("There was a problem with {0}. See log for details.", "character reset");
-                Welbeto.Errors.Error(user, "player-reset", logStr, e.Message);
+                Welbeto.Errors.Error(user, cmd, logStr, e.Message);
                 return;
             }
         }
